@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -29,7 +30,7 @@ namespace BriraLia.Tests
 
         private static string[] ReadAllOutput(BatchRunner runner)
         {
-            var lines = new System.Collections.Generic.List<string>();
+            var lines = new List<string>();
             for (string line = runner.ReadOutput(); line != null; line = runner.ReadOutput())
             {
                 lines.Add(line);

@@ -25,7 +25,7 @@ namespace BriraLia
         private List<string> _arguments;
         /// <summary>
         /// Null until Run is called; ProcessID and ReadOutput use this to tell whether Run has been
-        /// called. Each Run replaces it, so only the latest process is reachable.
+        /// called. Each Run disposes and replaces it, so only the latest process is reachable.
         /// </summary>
         private Process _mainProgram;
 
@@ -65,6 +65,8 @@ namespace BriraLia
         /// <param name="allowDebugging">Indicates whether or not the standard output of the batch file is redirected so it can be read.</param>
         public void Run(bool allowDebugging)
         {
+            if (_mainProgram != null)
+                _mainProgram.Dispose();
             _mainProgram = new Process();
             _mainProgram.StartInfo.FileName = this.Target;
 
@@ -183,7 +185,8 @@ namespace BriraLia
         private bool IsExecutableExtension(string extension)
         {
             // Comparison is case-insensitive, so ".BAT" and ".Bat" are accepted. An empty
-            // extension falls through to false.
+            // extension falls through to false. Installer packages and HTML applications need the
+            // shell, which Run does not use, so they are refused.
             extension = extension.Trim().ToLower();
             switch (extension)
             {
@@ -194,9 +197,9 @@ namespace BriraLia
                 case ".bat":
                     return true;
                 case ".hta":
-                    return true;
+                    return false;
                 case ".msi":
-                    return true;
+                    return false;
                 default:
                     return false;
             }

@@ -34,7 +34,7 @@ namespace BriraLia
         #region Construction
 
         /// <summary>
-        /// Creates an instance of the BatchFileRunner which is intended to launch the specified batch file.
+        /// Creates an instance of the BatchRunner which is intended to launch the specified batch file.
         /// </summary>
         /// <param name="fileName">Target file to be run by this instance.</param>
         public BatchRunner(string fileName)
@@ -119,7 +119,7 @@ namespace BriraLia
         /// <summary>
         /// Add multiple arguments to the command line which will be used to launch the target batch file.
         /// </summary>
-        /// <param name="newArgs">List of new argumetns for the target file's command line list.</param>
+        /// <param name="newArgs">List of new arguments for the target file's command line list.</param>
         public void AddArguments(string[] newArgs)
         {
             // A null array throws NullReferenceException before anything is added; null elements
@@ -133,7 +133,7 @@ namespace BriraLia
         /// <summary>
         /// Clears any arguments associated with the command line for the target batch file.
         /// </summary>
-        /// <returns>The number of arguments which has been removed from this BatchFileRunner.</returns>
+        /// <returns>The number of arguments which has been removed from this BatchRunner.</returns>
         public int ClearArguments()
         {
             int count = _arguments.Count;
@@ -273,7 +273,7 @@ namespace BriraLia
         }
 
         /// <summary>
-        /// An array of all arguments which has been added to this BatchFileRunner.
+        /// An array of all arguments which has been added to this BatchRunner.
         /// </summary>
         public string[] Arguments
         {
